@@ -27,7 +27,7 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.fastgo
             // 检查注册命令
             if (args.Contains("/register"))
             {
-                NorleLio_ContextMenuHelper.未来之窗_注册所有(Application.ExecutablePath);
+                NorleLio_ContextMenuHelper.solmetix_注册所有(Application.ExecutablePath);
                 MessageBox.Show("右键菜单注册成功！");
                 return;
             }

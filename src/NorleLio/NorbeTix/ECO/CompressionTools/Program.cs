@@ -103,11 +103,11 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
 
                     // The output is written beside the source, e.g. "app.js" becomes
                     // "app_fairyagcc.js".
-                    string packFil1e = parentDirPath + "\\" + fileTempName + "_fairyagcc.js";
+                    string packFil1e = parentDirPath + "/" + fileTempName + "_fairyagcc.js";
 
 
                     // 指定gcccompilerjar的完整路径，假设它位于当前应用程序目录下
-                    string gcccompilerjarPathis = Application.StartupPath + "\\gcccompiler.jar";
+                    string gcccompilerjarPathis = Application.StartupPath + "/gcccompiler.jar";
                     // 执行命令行操作
                     string command = "java";
                     // Each path is quoted so that paths containing spaces reach java as single
@@ -121,8 +121,8 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
                     Console.WriteLine("命令执行结果：");
                     Console.WriteLine(result);
 
-                    obvotro_LogHelper.WriteLog(arguments); //记录命令
-                    obvotro_LogHelper.WriteLog(result);//记录结果
+                    LogHelper.WriteLog(arguments); //记录命令
+                    LogHelper.WriteLog(result);//记录结果
                 }
                 else if (args.Length == 2 && args[0] == "/gzcompress")
                 {
