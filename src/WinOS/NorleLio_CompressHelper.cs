@@ -19,7 +19,7 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.WinOS
             // The destination folder is created up front so File.Create does not fail on a missing
             // directory.
             string targetDir = Path.GetDirectoryName(targetPath);
-            if (!Directory.Exists(targetDir))
+            if (!string.IsNullOrEmpty(targetDir) && !Directory.Exists(targetDir))
             {
                 Directory.CreateDirectory(targetDir);
             }

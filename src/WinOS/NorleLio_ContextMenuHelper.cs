@@ -9,24 +9,36 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.WinOS
         public static void RegisterCompressMenu(string 本软件路径)
         {
             // 压缩选中文件
-            RegistryKey compressFileKey = Registry.CurrentUser.CreateSubKey(@"Software\Classes\*\shell\NorbeTixCompressWithMyTool");
-            compressFileKey.SetValue("", "压缩选中项-obvotro");
-            compressFileKey.CreateSubKey("command").SetValue("", $"\"{本软件路径}\" /compress \"%1\"");
+            using (RegistryKey compressFileKey = Registry.CurrentUser.CreateSubKey(@"Software\Classes\*\shell\NorbeTixCompressWithMyTool"))
+            using (RegistryKey compressFileCommandKey = compressFileKey.CreateSubKey("command"))
+            {
+                compressFileKey.SetValue("", "压缩选中项-obvotro");
+                compressFileCommandKey.SetValue("", $"\"{本软件路径}\" /compress \"%1\"");
+            }
             // 压缩选中文件夹
-            RegistryKey compressFolderKey = Registry.CurrentUser.CreateSubKey(@"Software\Classes\Directory\shell\NorbeTixCompressWithMyTool");
-            compressFolderKey.SetValue("", "压缩此文件夹-obvotro");
-            compressFolderKey.CreateSubKey("command").SetValue("", $"\"{本软件路径}\" /compress \"%1\"");
-            RegistryKey compressCurrentFolderKey = Registry.CurrentUser.CreateSubKey(@"Software\Classes\Directory\Background\shell\NorbeTixCompressWithMyTool");
-            compressCurrentFolderKey.SetValue("", "压缩选中项-obvotro");
-            compressCurrentFolderKey.CreateSubKey("command").SetValue("", $"\"{本软件路径}\" /compress \"%V\"");
+            using (RegistryKey compressFolderKey = Registry.CurrentUser.CreateSubKey(@"Software\Classes\Directory\shell\NorbeTixCompressWithMyTool"))
+            using (RegistryKey compressFolderCommandKey = compressFolderKey.CreateSubKey("command"))
+            {
+                compressFolderKey.SetValue("", "压缩此文件夹-obvotro");
+                compressFolderCommandKey.SetValue("", $"\"{本软件路径}\" /compress \"%1\"");
+            }
+            using (RegistryKey compressCurrentFolderKey = Registry.CurrentUser.CreateSubKey(@"Software\Classes\Directory\Background\shell\NorbeTixCompressWithMyTool"))
+            using (RegistryKey compressCurrentFolderCommandKey = compressCurrentFolderKey.CreateSubKey("command"))
+            {
+                compressCurrentFolderKey.SetValue("", "压缩选中项-obvotro");
+                compressCurrentFolderCommandKey.SetValue("", $"\"{本软件路径}\" /compress \"%V\"");
+            }
         }
 
         // 向注册表注册解压菜单（仅支持zip）
         public static void RegisterDecompressMenu(string 本软件路径)
         {
-            RegistryKey decompressKey = Registry.CurrentUser.CreateSubKey(@"Software\Classes\SystemFileAssociations\.zip\shell\NorbeTixDecompressWithMyTool");
-            decompressKey.SetValue("", "解压到当前目录-obvotro");
-            decompressKey.CreateSubKey("command").SetValue("", $"\"{本软件路径}\" /decompress \"%1\"");
+            using (RegistryKey decompressKey = Registry.CurrentUser.CreateSubKey(@"Software\Classes\SystemFileAssociations\.zip\shell\NorbeTixDecompressWithMyTool"))
+            using (RegistryKey decompressCommandKey = decompressKey.CreateSubKey("command"))
+            {
+                decompressKey.SetValue("", "解压到当前目录-obvotro");
+                decompressCommandKey.SetValue("", $"\"{本软件路径}\" /decompress \"%1\"");
+            }
         }
         // 移除右键菜单注册
         public static void UnregisterMenu()

@@ -19,7 +19,7 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.WinOS
             int maxAttempts = 3; // 最大尝试次数
             int attempts = 0;
 
-            while (!success && attempts < maxAttempts)
+            while (!success && attempts <= maxAttempts)
             {
                 try
                 {
@@ -88,22 +88,24 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.WinOS
                     if (IsPasswordRequiredException(ex))
                     {
                         attempts++;
-                        // 弹出密码输入对话框
-                        PasswordInputForm passwordForm = new PasswordInputForm();
-                        if (passwordForm.ShowDialog() == DialogResult.OK)
+                        if (attempts > maxAttempts)
                         {
-                            passwordInput = passwordForm.Password;
-                            if (attempts == maxAttempts)
+                            MessageBox.Show("密码错误，已达到最大尝试次数", "错误-obvotro", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            break;
+                        }
+                        // 弹出密码输入对话框
+                        using (PasswordInputForm passwordForm = new PasswordInputForm())
+                        {
+                            if (passwordForm.ShowDialog() == DialogResult.OK)
                             {
-                                MessageBox.Show("密码错误，已达到最大尝试次数", "错误-obvotro", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                passwordInput = passwordForm.Password;
+                            }
+                            else
+                            {
+                                // 用户取消输入
+                                MessageBox.Show("解压已取消", "提示-obvotro", MessageBoxButtons.OK, MessageBoxIcon.Information);
                                 break;
                             }
-                        }
-                        else
-                        {
-                            // 用户取消输入
-                            MessageBox.Show("解压已取消", "提示-obvotro", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                            break;
                         }
                     }
                     else

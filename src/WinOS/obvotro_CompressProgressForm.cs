@@ -148,6 +148,7 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.WinOS
 
             // 修改为关闭按钮
             _cancelButton.Text = "关闭";
+            _cancelButton.Enabled = true; // 取消时按钮已被禁用
             _cancelButton.Click -= CancelButton_Click;
             _cancelButton.Click += (s, e) => this.Close();
         }

@@ -87,9 +87,8 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.WinOS
 
                 // 确保目标目录存在
                 string targetDir = Path.GetDirectoryName(_targetZipPath);
-                // A bare file name gives an empty targetDir, so this check and CreateDirectory
-                // depend on the target path containing a folder.
-                if (!Directory.Exists(targetDir))
+                // A bare file name gives an empty targetDir, which means the current folder.
+                if (!string.IsNullOrEmpty(targetDir) && !Directory.Exists(targetDir))
                 {
                     Directory.CreateDirectory(targetDir);
                     OnStatusChanged($"创建目标目录: {targetDir}");
@@ -377,9 +376,9 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.WinOS
             {
                 string fileName = Path.GetFileName(path);
 
-                // With several sources every file, including files inside folders, is stored by
-                // bare name only. Two files with the same name therefore make duplicate entries.
-                if (File.Exists(path))
+                // With several sources a selected file is stored by bare name, while files inside
+                // a selected folder keep their path below the first source's parent.
+                if (_sourcePaths.Contains(path))
                 {
                     return fileName; // 直接返回文件名         
                 }

@@ -162,16 +162,18 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.WinOS
                             return;
                         }
 
-                        PasswordInputForm passwordForm = new PasswordInputForm();
-                        if (passwordForm.ShowDialog() == DialogResult.OK)
+                        using (PasswordInputForm passwordForm = new PasswordInputForm())
                         {
-                            _password = passwordForm.Password;
-                            OnStatusChanged("使用新密码重试解压");
-                        }
-                        else
-                        {
-                            OnStatusChanged("用户取消密码输入");
-                            return;
+                            if (passwordForm.ShowDialog() == DialogResult.OK)
+                            {
+                                _password = passwordForm.Password;
+                                OnStatusChanged("使用新密码重试解压");
+                            }
+                            else
+                            {
+                                OnStatusChanged("用户取消密码输入");
+                                return;
+                            }
                         }
                     }
                     else

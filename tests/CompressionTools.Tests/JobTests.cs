@@ -91,7 +91,50 @@ public class JobTests
         Assert.Equal(new Dictionary<string, string> { ["f1.txt"] = "one", ["sub/f2.txt"] = "two" }, folderEntries);
 
         Assert.True(Compress(new[] { Path.Combine(dir, "a.txt"), docs }, Path.Combine(dir, "a.zip"), "pw"));
-        Assert.Equal(new[] { "a.txt", "f1.txt", "f2.txt" }, ReadZip(Path.Combine(dir, "a.zip"), "pw").Keys.OrderBy(k => k));
+        Assert.Equal(new[] { "a.txt", "docs/f1.txt", "docs/sub/f2.txt" }, ReadZip(Path.Combine(dir, "a.zip"), "pw").Keys.OrderBy(k => k));
+    }
+
+    [Fact]
+    public void CompressToABareFileNameWritesIntoTheCurrentFolder()
+    {
+        string dir = NewDir();
+        File.WriteAllText(Path.Combine(dir, "a.txt"), "alpha");
+        string previous = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = dir;
+        try
+        {
+            Assert.True(Compress(new[] { Path.Combine(dir, "a.txt") }, "bare.zip", "pw"));
+        }
+        finally
+        {
+            Environment.CurrentDirectory = previous;
+        }
+        Assert.Equal("alpha", ReadZip(Path.Combine(dir, "bare.zip"), "pw")["a.txt"]);
+    }
+
+    [Fact]
+    public void CancelledCompressLeavesAnEnabledCloseButtonAndNoArchive()
+    {
+        string dir = NewDir();
+        string big = Path.Combine(dir, "big.bin");
+        var bytes = new byte[48 << 20];
+        new Random(1).NextBytes(bytes);
+        File.WriteAllBytes(big, bytes);
+        string target = Path.Combine(dir, "big.zip");
+
+        using (var form = new obvotro_CompressProgressForm(new[] { big }, target))
+        {
+            form.Show();
+            Button button = form.Controls[0].Controls.OfType<Button>().Single();
+            button.PerformClick();
+            var watch = Stopwatch.StartNew();
+            while (button.Text != "关闭" && watch.Elapsed < TimeSpan.FromSeconds(60))
+                Application.DoEvents();
+
+            Assert.Equal("关闭", button.Text);
+            Assert.True(button.Enabled);
+            Assert.False(File.Exists(target));
+        }
     }
 
     [Fact]
@@ -127,6 +170,38 @@ public class JobTests
         Assert.Equal("beta", File.ReadAllText(Path.Combine(target, "sub", "b.txt")));
         Assert.False(File.Exists(Path.Combine(dir, "x")));
         Assert.Equal("解压完成", statuses.Last());
+    }
+
+    [Fact]
+    public void PasswordHandlerTriesThePasswordGivenAtTheThirdPrompt()
+    {
+        string dir = NewDir();
+        File.WriteAllText(Path.Combine(dir, "a.txt"), "alpha");
+        string zipPath = Path.Combine(dir, "a.zip");
+        Assert.True(Compress(new[] { Path.Combine(dir, "a.txt") }, zipPath, "pw"));
+        var answers = new Queue<string>(new[] { "bad1", "bad2", "pw" });
+
+        using (var answerer = new Timer { Interval = 200 })
+        {
+            // Answers each password prompt in turn and closes each message box.
+            answerer.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f =>
+            {
+                if (f is PasswordInputForm)
+                {
+                    f.Controls.OfType<TextBox>().Single().Text = answers.Dequeue();
+                    f.AcceptButton.PerformClick();
+                }
+                else
+                {
+                    f.Close();
+                }
+            });
+            answerer.Start();
+            ZipPasswordHandler.DecompressWithPasswordCheck(zipPath, Path.Combine(dir, "out"));
+        }
+
+        Assert.Empty(answers);
+        Assert.Equal("alpha", File.ReadAllText(Path.Combine(dir, "out", "a.txt")));
     }
 
     [Fact]

@@ -248,6 +248,7 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
                 Application.SetCompatibleTextRenderingDefault(false);
 
                 _mainForm = new Form1();
+                _ = _mainForm.Handle; // 先创建窗口句柄，监听线程才能 Invoke
 
                 Thread listenerThread = new Thread(ListenForParameters);
                 listenerThread.IsBackground = true;
@@ -374,7 +375,8 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
                 var pwdForm = new CompressPasswordForm();
                 if (pwdForm.ShowDialog() == DialogResult.OK)
                 {
-                    Application.Run(new obvotro_CompressProgressForm(selectedPath, targetFile, pwdForm.Password));
+                    using (var progressForm = new obvotro_CompressProgressForm(selectedPath, targetFile, pwdForm.Password))
+                        progressForm.ShowDialog();
                 }
             }
             // 解压升级模式
@@ -389,7 +391,8 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
                 // 施工：创建一个压缩包的新文件夹
                 Directory.CreateDirectory(targetDir);
 
-                Application.Run(new obvotro_DecompressProgressForm(archivePath, targetDir));
+                using (var progressForm = new obvotro_DecompressProgressForm(archivePath, targetDir))
+                    progressForm.ShowDialog();
             }
         }
 
@@ -424,8 +427,8 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
 
         // 场景3：默认场景（args[0]就是路径1，如直接拖放/被内置右键调用）
         return args
-                .Where(p => File.Exists(p) || Directory.Exists(p))
                 .Select(p => p.Trim('"')) // 兼容空格路径（已加引号的自然会被Windows传参兼容，这里是额外容错）
+                .Where(p => File.Exists(p) || Directory.Exists(p))
                 .Distinct()
                 .ToArray();
         }
