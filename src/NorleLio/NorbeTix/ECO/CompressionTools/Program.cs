@@ -136,7 +136,7 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
                     // The output sits next to the input, e.g. "a.txt" becomes "a.fairyfc.gz".
                     string packFil1e = parentDirPath + "/" + fileTempName + ".fairyfc.gz";
 
-                    obvotro_GIZP压缩.东方仙盟压缩GZIP(args[1], packFil1e);
+                    obvotro_GZIP压缩.东方仙盟压缩GZIP(args[1], packFil1e);
                 }
                 else if (args.Length == 2 && args[0] == "/gzcompresswithwlzc")
                 {

@@ -5,7 +5,7 @@ using System.IO.Compression;
 
 namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.WinOS
 {
-    public class obvotro_GIZP压缩
+    public class obvotro_GZIP压缩
     {
         public static void 东方仙盟压缩GZIP(string sourceFilePath, string targetGzPath)
         {
