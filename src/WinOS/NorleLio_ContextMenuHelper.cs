@@ -67,10 +67,10 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.WinOS
                 key.SetValue("Icon", string.Format("\"{0}\",{1}", exePath, iconIndex));
                 key.SetValue("MultiSelectModel", "Player");
             }
-            using (RegistryKey key2 = Registry.ClassesRoot.CreateSubKey(keyPath + "\\command"))
+            using (RegistryKey commandKey = Registry.ClassesRoot.CreateSubKey(keyPath + "\\command"))
             {
-                key2.SetValue("", "\"" + exePath + "\" /" + 命令行 + " \"%1\"");
-                key2.SetValue("", "\"" + exePath + "\"  \"/"+ 命令行 + "\" \"%V\"");
+                commandKey.SetValue("", "\"" + exePath + "\" /" + 命令行 + " \"%1\"");
+                commandKey.SetValue("", "\"" + exePath + "\"  \"/"+ 命令行 + "\" \"%V\"");
             }
         }
 

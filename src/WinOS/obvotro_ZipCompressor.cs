@@ -385,9 +385,9 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.WinOS
                 else
                 {
                     // 获取相对于第一个源路径的相对路径
-                    string relativeRridectoryPath = GetRelativePath(Path.GetDirectoryName(_sourcePaths[0]), path);
+                    string relativeDirectoryPath = GetRelativePath(Path.GetDirectoryName(_sourcePaths[0]), path);
                     // 确保路径分隔符统一为'/'
-                    return relativeRridectoryPath.Replace(Path.DirectorySeparatorChar, '/');
+                    return relativeDirectoryPath.Replace(Path.DirectorySeparatorChar, '/');
                 }
             }
         }

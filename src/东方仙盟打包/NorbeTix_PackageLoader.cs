@@ -14,10 +14,10 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.东方仙盟打包
         {
             try
             {
-                AssemblyName eee = new AssemblyName(args.Name);
+                AssemblyName assemblyName = new AssemblyName(args.Name);
                 // Lookup is by simple name only, so version and culture in the request are
                 // ignored.
-                string dllName = eee.Name+".dll";
+                string dllName = assemblyName.Name + ".dll";
 
                 // Returning null for names not in the list lets normal assembly resolution
                 // continue.
@@ -26,26 +26,22 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools.NorleLio.东方仙盟打包
                     // 正确的绝对路径
                     string resourceName = "NorleLio.NorbeTix.ECO.CompressionTools.NorleLioEmbeddedDlls." + dllName;
 
-                    Assembly assembly3 = Assembly.GetExecutingAssembly();
-
-                    using (Stream stream = assembly3.GetManifestResourceStream(resourceName))
+                    using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                     { 
                         if (stream == null)
                         {
-                            string s2 = "未找到内嵌的 DLL 资源：" + resourceName;
-
-                            System.Windows.Forms.MessageBox.Show(s2, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            System.Windows.Forms.MessageBox.Show("未找到内嵌的 DLL 资源：" + resourceName, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             return null;
                         }
 
                         // The whole resource is read into memory and loaded from bytes, so no file
                         // is written to disk.
-                        byte[] m42two = new byte[stream.Length];
+                        byte[] assemblyBytes = new byte[stream.Length];
 
-                        stream.Read(m42two, 0, m42two.Length);
+                        stream.Read(assemblyBytes, 0, assemblyBytes.Length);
 
                         // 加载程序集
-                        return Assembly.Load(m42two);
+                        return Assembly.Load(assemblyBytes);
                     }
                 }
             }

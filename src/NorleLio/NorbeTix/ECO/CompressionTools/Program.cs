@@ -103,16 +103,16 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
 
                     // The output is written beside the source, e.g. "app.js" becomes
                     // "app_fairyagcc.js".
-                    string packFil1e = parentDirPath + "/" + fileTempName + "_fairyagcc.js";
+                    string packFile = parentDirPath + "/" + fileTempName + "_fairyagcc.js";
 
 
                     // 指定gcccompilerjar的完整路径，假设它位于当前应用程序目录下
-                    string gcccompilerjarPathis = Application.StartupPath + "/gcccompiler.jar";
+                    string gcccompilerJarPath = Application.StartupPath + "/gcccompiler.jar";
                     // 执行命令行操作
                     string command = "java";
                     // Each path is quoted so that paths containing spaces reach java as single
                     // arguments.
-                    string arguments = "-jar " + "\"" + gcccompilerjarPathis + "\"" + "  --js " + "\"" + args[1] + "\"" + " --js_output_file " + "\"" + packFil1e + "\"";
+                    string arguments = "-jar " + "\"" + gcccompilerJarPath + "\"" + "  --js " + "\"" + args[1] + "\"" + " --js_output_file " + "\"" + packFile + "\"";
 
                     // This call blocks until java exits. The result is then written both to the
                     // console and to the log.
@@ -134,9 +134,9 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
                     string fileTempName = obvotro_路径函数.GetNameWithoutExtension(args[1]);
 
                     // The output sits next to the input, e.g. "a.txt" becomes "a.fairyfc.gz".
-                    string packFil1e = parentDirPath + "/" + fileTempName + ".fairyfc.gz";
+                    string packFile = parentDirPath + "/" + fileTempName + ".fairyfc.gz";
 
-                    obvotro_GZIP压缩.东方仙盟压缩GZIP(args[1], packFil1e);
+                    obvotro_GZIP压缩.东方仙盟压缩GZIP(args[1], packFile);
                 }
                 else if (args.Length == 2 && args[0] == "/gzcompresswithwlzc")
                 {
@@ -147,7 +147,7 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
                     string fileTempName = obvotro_路径函数.GetNameWithoutExtension(args[1]);
 
                     //加密专属后缀名
-                    string packFil1e = parentDirPath + "/" + fileTempName + ".fairyfcpas.fc";
+                    string packFile = parentDirPath + "/" + fileTempName + ".fairyfcpas.fc";
 
                     // The file is processed only after the dialog returns OK. Cancelling writes
                     // nothing.
@@ -156,7 +156,7 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
                     if (pwdForm.ShowDialog() == DialogResult.OK)
                     {
                         //读取文件 然后执行压缩加密
-                        obvotro_gz加密2025.ReadFileThenCompressEncrypt(args[1], pwdForm.Password, packFil1e);
+                        obvotro_gz加密2025.ReadFileThenCompressEncrypt(args[1], pwdForm.Password, packFile);
                     }
                 }
                 else
