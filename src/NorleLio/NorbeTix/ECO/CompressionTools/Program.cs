@@ -19,7 +19,7 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
     static class Program
     {
         private const string MutexId = "{D88A577C-3E5A-4F72-9B9D-5F6D1C5A6E7F}";
-        private const string PipeName = "FutureWindow_CompressionTool_Pipe"; // <-- 新增pipe名称
+        private const string PipeName = "FutureWindow_CompressionTool_Pipe";
         private static Mutex _instanceMutex = null;
         private static Form1 _mainForm;
 
@@ -88,7 +88,7 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
                     // "D:\x/pack_fairydec".
                     string targetDir = parentDirPath + "/" + fileTempName + "_fairydec";
 
-                    // 施工：创建一个压缩包的新文件夹
+                    // 创建一个压缩包的新文件夹
                     Directory.CreateDirectory(targetDir);
                     Application.Run(new obvotro_DecompressProgressForm(archivePath, targetDir));
                 }
@@ -237,8 +237,6 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
         [STAThread]
         static void Main作废2(string[] args)
         {
-            const string MutexId = "{D88A577C-3E5A-4F72-9B9D-5F6D1C5A6E7F}";
-
             bool isFirstInstance;
             _instanceMutex = new Mutex(true, MutexId, out isFirstInstance);
 
@@ -388,7 +386,7 @@ namespace NorleLio.NorbeTix.ECO.CompressionTools
                 string fileTempName = obvotro_路径函数.GetNameWithoutExtension(archivePath);
                 string targetDir = parentDirPath + "/" + fileTempName + "_fairydec";
 
-                // 施工：创建一个压缩包的新文件夹
+                // 创建一个压缩包的新文件夹
                 Directory.CreateDirectory(targetDir);
 
                 using (var progressForm = new obvotro_DecompressProgressForm(archivePath, targetDir))
